@@ -1,0 +1,7 @@
+namespace GalriTo.Core;
+
+public sealed class Channel
+{
+    public required string Name { get; init; }
+    public required string Url { get; init; }
+}

@@ -1,0 +1,11 @@
+namespace GalriTo.Core.Services;
+
+public enum DownloadStatus
+{
+    Queued,
+    Downloading,
+    Paused,
+    Completed,
+    Failed,
+    Cancelled
+}
